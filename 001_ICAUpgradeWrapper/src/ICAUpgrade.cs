@@ -41,6 +41,24 @@ namespace ICAUpgradeWrapper
             return Module1.ICAUPGR_Init(1);
         }
 
+        /// <returns><c>0</c> for success; <c>-1</c> fail</returns>
+        public int LoadConfiguration(ICAUpgradeConfig config)
+        {
+            return Module1.ICAUPGR_LoadConfiguration(config);
+        }
+
+        /// <returns><c>0</c> for success; <c>-1</c> fail</returns>
+        public int CheckForUpdate(ref bool isUpdateAvailable)
+        {
+            return Module1.ICAUPGR_CheckForUpdate(ref isUpdateAvailable);
+        }
+
+        /// <returns><c>0</c> for success; <c>-1</c> fail</returns>
+        public int DownloadUpdates()
+        {
+            return Module1.ICAUPGR_DownloadUpdates();
+        }
+
         private void Close()
         {
             Module1.ICAUPGR_Close();

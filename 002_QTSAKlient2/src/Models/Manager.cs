@@ -119,6 +119,17 @@ namespace QTSAKlient2.Models
         }
 
         /// <summary>
+        /// Checks for update in the background when automatic updates are on
+        /// </summary>
+        public void StartAutomaticUpdateCheck()
+        {
+            BackgroundWorker worker = new BackgroundWorker();
+            worker.DoWork += AutomaticUpdate_DoWork;
+            worker.RunWorkerCompleted += AutomaticUpdate_RunWorkerCompleted;
+            worker.RunWorkerAsync();
+        }
+
+        /// <summary>
         /// After check for update done
         /// </summary>
         /// <param name="sender"></param>
@@ -127,9 +138,8 @@ namespace QTSAKlient2.Models
         {
             if (e.Error == null)
             {
-                // Result is left null when automatic updates are off, so this cast throws in that
-                // case.
-                IsUpdateAvailable = (bool)e.Result;
+                // Result is left null when automatic updates are off.
+                IsUpdateAvailable = (e.Result as bool?) == true;
             }
             else
             {

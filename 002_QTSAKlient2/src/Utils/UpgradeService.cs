@@ -250,7 +250,7 @@ namespace QTSAKlient2.Utils
 
             // The file version is only logged; the version handed to the wrapper comes from
             // Config.xml.
-            ICAUpgrade.ICAUpgrLogLevel level = ICAUpgrade.ICAUpgrLogLevel.ICAUpgrLevel_Debug;
+            ICAUpgrade.ICAUpgrLogLevel level = ICAUpgrade.ICAUpgrLogLevel.ICAupgrLogDbg;
             Log.Debug(
                             "\n\taddress = " + config.address +
                     "\n\tagentName = " + config.agentName +

@@ -132,7 +132,7 @@ namespace QTSAKlient2.ViewModels
                 }
                 log.Info("Creating time stamp for file " + SourceFilePath);
 
-                HashAlgorithm hashProvider;
+                System.Security.Cryptography.HashAlgorithm hashProvider;
                 // Stays null unless the nonce option is on, and null means no nonce is sent.
                 BigInteger NonceValue = null;
                 Models.ShaAlgorithmType ShaType = null;

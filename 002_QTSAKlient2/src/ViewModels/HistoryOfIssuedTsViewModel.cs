@@ -95,9 +95,8 @@ namespace QTSAKlient2.ViewModels
                 {
                     
                     Manager.Instance.TimeStampsManager.DeleteOneTimeStamp(SelectedTs);
-                    // Selects the first remaining entry. When the list is empty First() throws,
-                    // and the catch logs it and rethrows.
-                    SelectedTs = TimeStampsHistory.First();
+                    // Selects the first remaining entry, if any is left.
+                    if (TimeStampsHistory.Count > 0) SelectedTs = TimeStampsHistory.First();
                 }
             }
             catch (Exception ex)

@@ -1,6 +1,7 @@
 using QTSAKlient2.Enums;
 using QTSAKlient2.ViewModels;
 using System.Diagnostics;
+using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Navigation;
 
@@ -19,6 +20,18 @@ namespace QTSAKlient2.Views
             this.DataContext = _settingsVm;
 
             InitializeComponent();
+
+            // A PasswordBox can't be bound, so the passwords are copied in and out here.
+            ProxyPasswordBox.Password = _settingsVm.ProxyPassword ?? "";
+            TsaLoginPasswordBox.Password = _settingsVm.TsaLoginPassword ?? "";
+            AtsaLoginPasswordBox.Password = _settingsVm.AtsaLoginPassword ?? "";
+        }
+
+        private void PasswordBox_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            if (sender == ProxyPasswordBox) _settingsVm.ProxyPassword = ProxyPasswordBox.Password;
+            else if (sender == TsaLoginPasswordBox) _settingsVm.TsaLoginPassword = TsaLoginPasswordBox.Password;
+            else if (sender == AtsaLoginPasswordBox) _settingsVm.AtsaLoginPassword = AtsaLoginPasswordBox.Password;
         }
 
         private void Hyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e)

@@ -70,7 +70,7 @@ namespace QTSAKlient2.ViewModels.Others
 			set
 			{
 				_imagePath = value;
-				OnPropertyChanged("IconPath");
+				OnPropertyChanged("ImagePath");
 			}
 		}
 

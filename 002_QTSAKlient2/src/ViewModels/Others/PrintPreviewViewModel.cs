@@ -74,7 +74,7 @@ namespace QTSAKlient2.ViewModels.Others
 			set
 			{
 				_ucSource = value;
-				OnPropertyChanged("ImageSource");
+				OnPropertyChanged("UcSource");
 
 			}
 		}
