@@ -1,6 +1,9 @@
 using QTSAKlient2.Models;
 using QTSAKlient2.Utils;
+using System;
 using System.IO;
+using System.Text;
+using System.Text.RegularExpressions;
 using System.Security.Cryptography.X509Certificates;
 using System.ComponentModel;
 using System.Reflection;
@@ -24,6 +27,14 @@ namespace QTSAKlient2.Tests
             settingsManager.SetAtsaMode(true);
             settingsManager.Settings.GeneralSettings.LastOpenedVersion = "2.0.0.0";
             settingsManager.SerializeSettings();
+
+            // No password is kept in the file in a form that reads back without the user's key.
+            string saved = File.ReadAllText(SettingsFile);
+            foreach (string secret in new[] { "proxyPass", "tsaPass", "atsaPass" })
+            {
+                Assert.DoesNotContain(secret, saved);
+                Assert.DoesNotContain(Convert.ToBase64String(Encoding.UTF8.GetBytes(secret)), saved);
+            }
 
             SettingsModel loaded = Profile.Reload().SettingsManager.Settings;
 
@@ -51,6 +62,11 @@ namespace QTSAKlient2.Tests
             Assert.Equal("1.2.3.5", loaded.AtsaSettings.Politics);
             Assert.Equal("SHA-256", loaded.AtsaSettings.MessageImprintType);
             Assert.Equal("http://localhost:8319/", loaded.AtsaSettings.SelectedTimeStampServer);
+
+            // A file saved before the passwords were encrypted still reads.
+            string oldPassword = Convert.ToBase64String(Encoding.UTF8.GetBytes("oldPass"));
+            File.WriteAllText(SettingsFile, Regex.Replace(saved, "<Password>[^<]*</Password>", "<Password>" + oldPassword + "</Password>"));
+            Assert.Equal("oldPass", Profile.Reload().SettingsManager.Settings.GeneralSettings.Password);
         }
 
         [Fact]

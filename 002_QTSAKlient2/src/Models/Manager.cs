@@ -4,6 +4,7 @@ using System;
 using System.ComponentModel;
 using System.IO;
 using System.Reflection;
+using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Xml;
@@ -75,15 +76,16 @@ namespace QTSAKlient2.Models
         {
             get
             {
-                // The null check is not repeated inside the lock, so two threads arriving together
-                // can each build a Manager, and each build reads the profile files from disk.
+                // The null check is repeated inside the lock, so two threads arriving together
+                // build only one Manager.
                 if (_instance == null)
                 {
                     lock (_syncRoot)
                     {
                         // The constructor runs while the lock is held, so it must not read
                         // Instance itself, or it would recurse and build Manager again.
-                        _instance = new Manager();
+                        if (_instance == null)
+                            _instance = new Manager();
                     }
                 }
                 return _instance;
@@ -162,6 +164,23 @@ namespace QTSAKlient2.Models
                 //Check if new update is available
                 e.Result = Manager.Instance.UpgradeService.IsUpgradeAvailable();
             }
+        }
+
+        /// <summary>
+        /// A password is stored encrypted for the current Windows user and Base64-encoded; one
+        /// that does not decrypt was saved as plain Base64 before, and reads as such.
+        /// </summary>
+        private static string ReadPassword(string stored)
+        {
+            byte[] bytes = Convert.FromBase64String(stored);
+            try
+            {
+                bytes = ProtectedData.Unprotect(bytes, null, DataProtectionScope.CurrentUser);
+            }
+            catch (CryptographicException)
+            {
+            }
+            return Encoding.UTF8.GetString(bytes);
         }
 
         /// <summary>
@@ -255,10 +274,8 @@ namespace QTSAKlient2.Models
                                 {
                                     break;
                                 }
-                                // The stored value is only Base64 of the UTF-8 bytes, not
-                                // encryption; it round-trips with the encoding in
-                                // SerializeSettings.
-                                set.GeneralSettings.Password = Encoding.UTF8.GetString(Convert.FromBase64String(xmlNode.InnerText));
+                                // It round-trips with the encryption in SerializeSettings.
+                                set.GeneralSettings.Password = ReadPassword(xmlNode.InnerText);
                                 break;
                             case "AutomaticUpdate":
                                 set.GeneralSettings.AutomaticUpdateIsChecked = xmlNode.InnerText == "True";
@@ -312,8 +329,7 @@ namespace QTSAKlient2.Models
                                 {
                                     break;
                                 }
-                                set.TsaSettings.LoginPassword =
-                                    Encoding.UTF8.GetString(Convert.FromBase64String(xmlNode.InnerText));
+                                set.TsaSettings.LoginPassword = ReadPassword(xmlNode.InnerText);
                                 break;
                             case "TsaPolitics":
                                 set.TsaSettings.Politics = xmlNode.InnerText;
@@ -360,8 +376,7 @@ namespace QTSAKlient2.Models
                                 {
                                     break;
                                 }
-                                set.AtsaSettings.LoginPassword =
-                                    Encoding.UTF8.GetString(Convert.FromBase64String(xmlNode.InnerText));
+                                set.AtsaSettings.LoginPassword = ReadPassword(xmlNode.InnerText);
                                 break;
                             case "AtsaPolitics":
                                 set.AtsaSettings.Politics = xmlNode.InnerText;

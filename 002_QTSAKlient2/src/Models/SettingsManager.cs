@@ -5,6 +5,7 @@ using Org.BouncyCastle.Tsp;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Reflection;
+using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Xml;
@@ -343,9 +344,9 @@ namespace QTSAKlient2.Models
                 XmlNode password = settingsDocument.CreateElement("Password");
                 if(_settings.GeneralSettings.Password!=null)
                 {
-                    // Base64 only, reversed on load; an empty password writes an empty element,
-                    // which loads back as null.
-                    password.InnerText = Convert.ToBase64String(Encoding.UTF8.GetBytes(_settings.GeneralSettings.Password));
+                    // Encrypted for the current Windows user, then Base64; an empty password
+                    // writes an empty element, which loads back as null.
+                    password.InnerText = Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(_settings.GeneralSettings.Password), null, DataProtectionScope.CurrentUser));
                 }
                 generalNode.AppendChild(password);
 
@@ -402,7 +403,7 @@ namespace QTSAKlient2.Models
                 XmlNode tsaLoginPassword = settingsDocument.CreateElement("TsaLoginPassword");
                 if(_settings.TsaSettings.LoginPassword!=null)
                 {
-                    tsaLoginPassword.InnerText = Convert.ToBase64String(Encoding.UTF8.GetBytes(_settings.TsaSettings.LoginPassword));
+                    tsaLoginPassword.InnerText = Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(_settings.TsaSettings.LoginPassword), null, DataProtectionScope.CurrentUser));
                 }
                 tsaNode.AppendChild(tsaLoginPassword);
 
@@ -457,7 +458,7 @@ namespace QTSAKlient2.Models
                 XmlNode atsaLoginPassword = settingsDocument.CreateElement("AtsaLoginPassword");
                 if (_settings.AtsaSettings.LoginPassword != null)
                 {
-                    atsaLoginPassword.InnerText = Convert.ToBase64String(Encoding.UTF8.GetBytes(_settings.AtsaSettings.LoginPassword));
+                    atsaLoginPassword.InnerText = Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(_settings.AtsaSettings.LoginPassword), null, DataProtectionScope.CurrentUser));
                 }
                 atsaNode.AppendChild(atsaLoginPassword);
 
