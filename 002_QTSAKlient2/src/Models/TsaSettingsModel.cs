@@ -12,11 +12,8 @@ namespace QTSAKlient2.Models
 		public TsaSettingsModel()
 		{
 
-			// This value is overwritten on the next line, so certificate authentication starts
-			// unchecked.
-			AuthCertIsChecked = true;
-			// AuthIpIsChecked is never assigned here and keeps its default of false, so no
-			// authentication option starts selected.
+			// IP authentication starts selected.
+			AuthIpIsChecked = true;
 			AuthCertIsChecked = false;
 			AuthLoginDataIsChecked = false;
 			AuthCert = null;

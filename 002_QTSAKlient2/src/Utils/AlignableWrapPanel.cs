@@ -76,14 +76,14 @@ namespace QTSAKlient2.Utils
 
 					if (sz.Width > arrangeBounds.Width)
 					{
-						// The ++i skips the oversized child, which is placed alone on its line;
-						// firstInLine then starts after it.
-						ArrangeLine(accumulatedHeight, sz, arrangeBounds.Width, i, ++i);
+						// The oversized child is placed alone on its line; firstInLine then
+						// starts after it.
+						ArrangeLine(accumulatedHeight, sz, arrangeBounds.Width, i, i + 1);
 						accumulatedHeight += sz.Height;
 						curLineSize = new Size();
 					}
 
-					firstInLine = i;
+					firstInLine = sz.Width > arrangeBounds.Width ? i + 1 : i;
 				}
 				else
 				{

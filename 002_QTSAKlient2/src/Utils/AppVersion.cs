@@ -121,7 +121,7 @@ namespace QTSAKlient2.Utils
 
         public override bool Equals(object obj)
         {
-            var v = (AppVersion) obj;
+            if (!(obj is AppVersion)) return false;
             return (this == (AppVersion) obj);
         }
 

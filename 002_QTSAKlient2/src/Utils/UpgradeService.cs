@@ -321,6 +321,8 @@ namespace QTSAKlient2.Utils
             {
                 try
                 {
+                    // A failed download is not installed.
+                    if (e.Error != null) throw new ApplicationException("Update download failed.", e.Error);
                     int result = _icaUpgradeWrapper.DoUpdate();
                     // Only results above 8000 count as failure; anything up to 8000 shuts the
                     // application down.

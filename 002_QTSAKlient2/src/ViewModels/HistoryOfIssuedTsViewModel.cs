@@ -42,8 +42,9 @@ namespace QTSAKlient2.ViewModels
                 _selectedTs = value;
                 OnPropertyChanged("SelectedTs");
 
-                // Every selection change opens the details view; a null value throws here on
-                // value.TimeStampFileName.
+                // Every selection of an entry opens the details view; a cleared selection, e.g.
+                // when the selected entry is deleted, opens nothing.
+                if (value == null) return;
                 _vmMainWin.CurrentUserControl = new Views.TimeStampDetailsView(_vmMainWin, value, _vmMainWin._mainWinView);
                 _vmMainWin.ChangeCurrentUserControlTitle(Resources.HistoryOfIssuedTs_TsDetails + " " + value.TimeStampFileName);
             }

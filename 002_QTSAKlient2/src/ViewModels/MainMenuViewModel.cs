@@ -232,15 +232,14 @@ namespace QTSAKlient2.ViewModels
 
                 // Printing is a one-shot action, so the Print button is unchecked again once
                 // printing or the preview closes. Create, verify and history leave their button
-                // checked. If an exception is thrown, this line is skipped and Print stays
                 // checked.
                 this.ChangeCheckedButton(Buttons.NoButton);
             }
             catch (Exception ex)
             {
-                // A print failure is only logged and the user sees no message, unlike the verify
-                // and history handlers.
                 log.Error("Error while printing application screenshot - " + ex.ToString());
+                this.ChangeCheckedButton(Buttons.NoButton);
+                Messages.MsgError("Při tisku nastala chyba - " + ex.Message, this._mainWinView);
             }
         }
 

@@ -176,6 +176,7 @@ namespace QTSAKlient2.ViewModels
 							if (fileToSave.Extension != ".tsreq")
 							{
 								sfd.FileName += ".tsreq";
+								fileToSave = new FileInfo(sfd.FileName);
 							}
 
 							// An existing file is overwritten only after the user confirms.
@@ -222,6 +223,7 @@ namespace QTSAKlient2.ViewModels
 							if (fileToSave.Extension != ".tsr")
 							{
 								sfd.FileName += ".tsr";
+								fileToSave = new FileInfo(sfd.FileName);
 							}
 
 							if (File.Exists(fileToSave.FullName))
@@ -271,6 +273,7 @@ namespace QTSAKlient2.ViewModels
 						if (fileToSave.Extension != ".tst")
 						{
 							sfd.FileName += ".tst";
+							fileToSave = new FileInfo(sfd.FileName);
 						}
 
 						// in case tsa response
@@ -404,15 +407,15 @@ namespace QTSAKlient2.ViewModels
 					TimeStampDetails.Add(new Tuple<string, string>(Properties.Resources.TsDetailsVM_OidPolicy, response.TimeStampToken.TimeStampInfo.Policy));
 					// Only the first present unit is shown, in the order milliseconds,
 					// microseconds, seconds, even if the token sets several.
-					if (response.TimeStampToken.TimeStampInfo.Accuracy.Millis != null)
+					if (response.TimeStampToken.TimeStampInfo.Accuracy?.Millis != null)
 					{
 						TimeStampDetails.Add(new Tuple<string, string>(Properties.Resources.TsDetailsVM_TimeAccuracy, response.TimeStampToken.TimeStampInfo.Accuracy.Millis.PositiveValue.ToString() + " ms"));
 					}
-					else if (response.TimeStampToken.TimeStampInfo.Accuracy.Micros != null)
+					else if (response.TimeStampToken.TimeStampInfo.Accuracy?.Micros != null)
 					{
 						TimeStampDetails.Add(new Tuple<string, string>(Properties.Resources.TsDetailsVM_TimeAccuracy, response.TimeStampToken.TimeStampInfo.Accuracy.Micros.PositiveValue.ToString() + " μs"));
 					}
-					else if (response.TimeStampToken.TimeStampInfo.Accuracy.Seconds != null)
+					else if (response.TimeStampToken.TimeStampInfo.Accuracy?.Seconds != null)
 					{
 						TimeStampDetails.Add(new Tuple<string, string>(Properties.Resources.TsDetailsVM_TimeAccuracy, response.TimeStampToken.TimeStampInfo.Accuracy.Seconds.PositiveValue.ToString() + " s"));
 					}
@@ -499,15 +502,15 @@ namespace QTSAKlient2.ViewModels
 					// second shows no fraction.
 					TimeStampDetails.Add(new Tuple<string, string>(Properties.Resources.TsDetailsVM_GenTime, token.TimeStampInfo.GenTime.ToString("yyyy/MM/dd HH:mm:ss.FFF")));
 					TimeStampDetails.Add(new Tuple<string, string>(Properties.Resources.TsDetailsVM_OidPolicy, token.TimeStampInfo.Policy));
-					if (token.TimeStampInfo.Accuracy.Millis != null)
+					if (token.TimeStampInfo.Accuracy?.Millis != null)
 					{
 						TimeStampDetails.Add(new Tuple<string, string>(Properties.Resources.TsDetailsVM_TimeAccuracy, token.TimeStampInfo.Accuracy.Millis.PositiveValue.ToString() + " ms"));
 					}
-					else if (token.TimeStampInfo.Accuracy.Micros != null)
+					else if (token.TimeStampInfo.Accuracy?.Micros != null)
 					{
 						TimeStampDetails.Add(new Tuple<string, string>(Properties.Resources.TsDetailsVM_TimeAccuracy, token.TimeStampInfo.Accuracy.Micros.PositiveValue.ToString() + " μs"));
 					}
-					else if (token.TimeStampInfo.Accuracy.Seconds != null)
+					else if (token.TimeStampInfo.Accuracy?.Seconds != null)
 					{
 						TimeStampDetails.Add(new Tuple<string, string>(Properties.Resources.TsDetailsVM_TimeAccuracy, token.TimeStampInfo.Accuracy.Seconds.PositiveValue.ToString() + " s"));
 					}					
@@ -576,7 +579,7 @@ namespace QTSAKlient2.ViewModels
 			// verify status
 			if (tsResponse.Status != 0 && tsResponse.Status != 1)
 			{
-				sbError.AppendLine(GetEnumDesrciption.GetTsrPkiFailureInfo(tsResponse.GetFailInfo().IntValue) ?? "");
+				sbError.AppendLine(GetEnumDesrciption.GetTsrPkiFailureInfo(tsResponse.GetFailInfo()?.IntValue ?? 0) ?? "");
 			}
 			
 			// verify token
@@ -604,7 +607,7 @@ namespace QTSAKlient2.ViewModels
 			HashAlgorithm hash = null;
 
 			// get source file
-			FileStream fsFile = new FileStream(SelectedTimeStamp.SourceFilePath, FileMode.Open);
+			FileStream fsFile = new FileStream(SelectedTimeStamp.SourceFilePath, FileMode.Open, FileAccess.Read);
 
 			// The imprint algorithm OID picks the hash applied to the source file: these three
 			// OIDs are SHA-1, SHA-256 and SHA-512. Any other OID adds an error line and leaves
@@ -736,7 +739,8 @@ namespace QTSAKlient2.ViewModels
 		private void SaveSourceFile(FileInfo tsFileInfo, FileInfo sourceFileInfo)
 		{
 			// This applies only when settings ask for it. The source file is copied into the
-			// folder of the saved stamp under its own name, replacing any existing copy.
+			// folder of the saved stamp under its own name, replacing any existing copy; in its
+			// own folder it is already there.
 			if (Manager.Instance.SettingsManager.Settings.GeneralSettings.SaveAlsoSourceFile)
 			{
 				// A missing source file produces a warning rather than an exception, because the
@@ -747,7 +751,8 @@ namespace QTSAKlient2.ViewModels
 					return;
 				}
 
-				File.Copy(SelectedTimeStamp.SourceFilePath, tsFileInfo.DirectoryName + "\\" + sourceFileInfo.Name, true);
+				if (!string.Equals(tsFileInfo.DirectoryName, sourceFileInfo.DirectoryName, StringComparison.OrdinalIgnoreCase))
+					File.Copy(SelectedTimeStamp.SourceFilePath, tsFileInfo.DirectoryName + "\\" + sourceFileInfo.Name, true);
 			}
 		}
 

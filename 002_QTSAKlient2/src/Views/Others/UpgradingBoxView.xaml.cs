@@ -51,7 +51,7 @@ namespace QTSAKlient2.Views.Others
                     win.Top = 0;
                     // Shift the restored window left so its point at newOffset lies under the
                     // screen cursor; Top is pinned to 0.
-                    win.Left = System.Windows.Forms.Cursor.Position.X - screenPos.X - (newWidth * newOffset);
+                    win.Left = System.Windows.Forms.Cursor.Position.X - (newWidth * newOffset);
                 }
                 // DragMove needs the left button still held, so this must stay inside the
                 // mouse-down handler.
