@@ -21,60 +21,60 @@ namespace ICAUpgradeWrapper
             switch (logLevel)
             {
                 case ICAUpgrLogLevel.ICAupgrLogOff:
-                    return Module1.ICAUPGR_SetLogLevel(0);
+                    return NativeMethods.ICAUPGR_SetLogLevel(0);
                 case ICAUpgrLogLevel.ICAupgrLogErr:
-                    return Module1.ICAUPGR_SetLogLevel(1);
+                    return NativeMethods.ICAUPGR_SetLogLevel(1);
                 case ICAUpgrLogLevel.ICAupgrLogInfo:
-                    return Module1.ICAUPGR_SetLogLevel(2);
+                    return NativeMethods.ICAUPGR_SetLogLevel(2);
                 case ICAUpgrLogLevel.ICAupgrLogDbg:
-                    return Module1.ICAUPGR_SetLogLevel(3);
+                    return NativeMethods.ICAUPGR_SetLogLevel(3);
                 // Values outside the four named levels, such as a cast integer, fall back to the
                 // most verbose level 3 rather than failing.
                 default:
-                    return Module1.ICAUPGR_SetLogLevel(3);
+                    return NativeMethods.ICAUPGR_SetLogLevel(3);
             }
         }
 
         /// <returns><c>0</c> for success; <c>-1</c> for fail<br />คืนค่า <literal>0</literal> สำหรับ สำเร็จ;<literal>-1</literal>  สำหรับ ล้มเหลว</returns>
         public int Init()
         {
-            return Module1.ICAUPGR_Init(1);
+            return NativeMethods.ICAUPGR_Init(1);
         }
 
         /// <returns><c>0</c> for success; <c>-1</c> fail</returns>
         public int LoadConfiguration(ICAUpgradeConfig config)
         {
-            return Module1.ICAUPGR_LoadConfiguration(config);
+            return NativeMethods.ICAUPGR_LoadConfiguration(config);
         }
 
         /// <returns><c>0</c> for success; <c>-1</c> fail</returns>
         public int CheckForUpdate(ref bool isUpdateAvailable)
         {
-            return Module1.ICAUPGR_CheckForUpdate(ref isUpdateAvailable);
+            return NativeMethods.ICAUPGR_CheckForUpdate(ref isUpdateAvailable);
         }
 
         /// <returns><c>0</c> for success; <c>-1</c> fail</returns>
         public int DownloadUpdates()
         {
-            return Module1.ICAUPGR_DownloadUpdates();
+            return NativeMethods.ICAUPGR_DownloadUpdates();
         }
 
         private void Close()
         {
-            Module1.ICAUPGR_Close();
+            NativeMethods.ICAUPGR_Close();
         }
 
         /// <returns><c>0</c> for success; <c>-1</c> fail<br /><literal>0</literal> สำหรับ สำเร็จ;<literal>-1</literal>  สำหรับ ล้มเหลว</returns>
         public int DoUpdate()
         {
-            return Module1.ICAUPGR_DoUpdate();
+            return NativeMethods.ICAUPGR_DoUpdate();
         }
         protected virtual void Dispose(bool disposing)
         {
             // The native engine is closed only on an explicit Dispose call; with false nothing is
             // released.
             if(disposing)
-                Module1.ICAUPGR_Close();
+                NativeMethods.ICAUPGR_Close();
         }
 
         public void Dispose()

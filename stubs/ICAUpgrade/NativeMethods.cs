@@ -8,7 +8,7 @@ using System.Net;
 
 namespace ICAUpgradeWrapper
 {
-    public static class Module1
+    public static class NativeMethods
     {
         private static int _logLevel;
         private static ICAUpgradeConfig _config;
