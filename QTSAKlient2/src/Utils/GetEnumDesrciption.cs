@@ -16,19 +16,19 @@ namespace QTSAKlient2.Utils
             switch (status)
             {
                 case 0:
-                    return (string)Resources.TsrStatusString_Granted;
+                    return Resources.TsrStatusString_Granted;
                 case 1:
-                    return (string)Resources.TsrStatusString_GrantedWithMods;
+                    return Resources.TsrStatusString_GrantedWithMods;
                 case 2:
-                    return (string)Resources.TsrStatusString_Rejected;
+                    return Resources.TsrStatusString_Rejected;
                 case 3:
-                    return (string)Resources.TsrStatusString_Waiting;
+                    return Resources.TsrStatusString_Waiting;
                 case 4:
-                    return (string)Resources.TsrStatusString_RevocationWarning;
+                    return Resources.TsrStatusString_RevocationWarning;
                 case 5:
-                    return (string)Resources.TsrStatusString_RevocationNotification;
+                    return Resources.TsrStatusString_RevocationNotification;
                 default:
-                    return (string)Resources.TsrStatusString_SwitchDefault;
+                    return Resources.TsrStatusString_SwitchDefault;
             }
         }
 
@@ -41,23 +41,23 @@ namespace QTSAKlient2.Utils
             switch (code)
             {
                 case 0x80:
-                    return (string)Resources.TsrPkiFailureInfo_128;
+                    return Resources.TsrPkiFailureInfo_128;
                 case 0x20:
-                    return (string)Resources.TsrPkiFailureInfo_32;
+                    return Resources.TsrPkiFailureInfo_32;
                 case 0x04:
-                    return (string)Resources.TsrPkiFailureInfo_4;
+                    return Resources.TsrPkiFailureInfo_4;
                 case 0x200:
-                    return (string)Resources.TsrPkiFailureInfo_512;
+                    return Resources.TsrPkiFailureInfo_512;
                 case 0x100:
-                    return (string)Resources.TsrPkiFailureInfo_256;
+                    return Resources.TsrPkiFailureInfo_256;
                 case 0x800000:
-                    return (string)Resources.TsrPkiFailureInfo_8388608;
+                    return Resources.TsrPkiFailureInfo_8388608;
                 case 0x400000:
-                    return (string)Resources.TsrPkiFailureInfo_4194304;
+                    return Resources.TsrPkiFailureInfo_4194304;
                 case 0x40000000:
-                    return (string)Resources.TsrPkiFailureInfo_1073741824;
+                    return Resources.TsrPkiFailureInfo_1073741824;
                 default:
-                    return (string)Resources.TsrPkiFailureInfo_Default;
+                    return Resources.TsrPkiFailureInfo_Default;
             }
         }
     }

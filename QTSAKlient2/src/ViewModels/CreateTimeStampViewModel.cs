@@ -263,7 +263,7 @@ namespace QTSAKlient2.ViewModels
                     if (!(tsResp.Status == 0 || tsResp.Status == 1))
                     {
                         Messages.MsgError($"{Resources.CreateTsVM_TsNotIssued_Part1}: {tsResp.Status} - {GetEnumDesrciption.GetTsrStatusString(tsResp.Status)}, {tsResp.GetStatusString()}\n" +
-                            Resources.CreateTsVM_TsNotIssued_Part2 + " - " + GetEnumDesrciption.GetTsrPkiFailureInfo(((DerBitString)tsResp.GetFailInfo())?.IntValue ?? 0), _mainWinView);
+                            Resources.CreateTsVM_TsNotIssued_Part2 + " - " + GetEnumDesrciption.GetTsrPkiFailureInfo(tsResp.GetFailInfo()?.IntValue ?? 0), _mainWinView);
                     }
 
                     _vmMainWin.CurrentUserControl = new TimeStampDetailsView(_vmMainWin, tsRes, _mainWinView);

@@ -400,7 +400,7 @@ namespace QTSAKlient2.ViewModels
 
 				if (response.TimeStampToken != null)
 				{
-					TimeStampDetails.Add(new Tuple<string, string>(Properties.Resources.TsDetailsVM_TsaCertIssuer, ((X509CertStoreSelector)response.TimeStampToken.SignerID).Issuer.ToString()));
+					TimeStampDetails.Add(new Tuple<string, string>(Properties.Resources.TsDetailsVM_TsaCertIssuer, response.TimeStampToken.SignerID.Issuer.ToString()));
 					// For a response, the generation time comes from the already formatted value
 					// on SelectedTimeStamp, not from the token.
 					TimeStampDetails.Add(new Tuple<string, string>(Properties.Resources.TsDetailsVM_GenTime, SelectedTimeStamp.GenTime));
@@ -497,7 +497,7 @@ namespace QTSAKlient2.ViewModels
 
 				if (token != null)
 				{
-					TimeStampDetails.Add(new Tuple<string, string>(Properties.Resources.TsDetailsVM_TsaCertIssuer, ((X509CertStoreSelector)token.SignerID).Issuer.ToString()));
+					TimeStampDetails.Add(new Tuple<string, string>(Properties.Resources.TsDetailsVM_TsaCertIssuer, token.SignerID.Issuer.ToString()));
 					// FFF drops trailing zeros, so 12:00:00.500 appears as 12:00:00.5 and a whole
 					// second shows no fraction.
 					TimeStampDetails.Add(new Tuple<string, string>(Properties.Resources.TsDetailsVM_GenTime, token.TimeStampInfo.GenTime.ToString("yyyy/MM/dd HH:mm:ss.FFF")));
