@@ -7,6 +7,7 @@ using Org.BouncyCastle.Security;
 using Org.BouncyCastle.Tsp;
 using Org.BouncyCastle.X509;
 using Org.BouncyCastle.X509.Store;
+using QTSAKlient2.Enums;
 using QTSAKlient2.Models;
 using QTSAKlient2.Properties;
 using System;
@@ -60,7 +61,7 @@ namespace QTSAKlient2.Communication
                     // Validate Tst response
                     ValidateToken(tsr, tsResponse);
 
-                    if (tsResponse.Status == 0 || tsResponse.Status == 1)
+                    if (tsResponse.Status == (int)TimeStampResponseStatus.Granted || tsResponse.Status == (int)TimeStampResponseStatus.GrantedWithMods)
                     {
                         // Validate signature
                         ValidateSignature(tsResponse);
@@ -113,7 +114,7 @@ namespace QTSAKlient2.Communication
                     // Validate Tst response
                     ValidateToken(tsr, tsResponse);
 
-                    if (tsResponse.Status == 0 || tsResponse.Status == 1)
+                    if (tsResponse.Status == (int)TimeStampResponseStatus.Granted || tsResponse.Status == (int)TimeStampResponseStatus.GrantedWithMods)
                     {
                         // Validate signature
                         ValidateSignature(tsResponse);
@@ -172,7 +173,7 @@ namespace QTSAKlient2.Communication
                     // Validate Tst response
                     ValidateToken(tsr, tsResponse);
 
-                    if (tsResponse.Status == 0 || tsResponse.Status == 1)
+                    if (tsResponse.Status == (int)TimeStampResponseStatus.Granted || tsResponse.Status == (int)TimeStampResponseStatus.GrantedWithMods)
                     {
                         // Validate signature
                         ValidateSignature(tsResponse);

@@ -1,3 +1,5 @@
+using Org.BouncyCastle.Asn1.Cmp;
+using QTSAKlient2.Enums;
 using QTSAKlient2.Properties;
 
 namespace QTSAKlient2.Utils
@@ -13,19 +15,19 @@ namespace QTSAKlient2.Utils
         /// </summary>
         public static string GetTsrStatusString(int status)
         {
-            switch (status)
+            switch ((TimeStampResponseStatus)status)
             {
-                case 0:
+                case TimeStampResponseStatus.Granted:
                     return Resources.TsrStatusString_Granted;
-                case 1:
+                case TimeStampResponseStatus.GrantedWithMods:
                     return Resources.TsrStatusString_GrantedWithMods;
-                case 2:
+                case TimeStampResponseStatus.Rejected:
                     return Resources.TsrStatusString_Rejected;
-                case 3:
+                case TimeStampResponseStatus.Waiting:
                     return Resources.TsrStatusString_Waiting;
-                case 4:
+                case TimeStampResponseStatus.RevocationWarning:
                     return Resources.TsrStatusString_RevocationWarning;
-                case 5:
+                case TimeStampResponseStatus.RevocationNotification:
                     return Resources.TsrStatusString_RevocationNotification;
                 default:
                     return Resources.TsrStatusString_SwitchDefault;
@@ -40,21 +42,21 @@ namespace QTSAKlient2.Utils
         {
             switch (code)
             {
-                case 0x80:
+                case PkiFailureInfo.BadAlg:
                     return Resources.TsrPkiFailureInfo_128;
-                case 0x20:
+                case PkiFailureInfo.BadRequest:
                     return Resources.TsrPkiFailureInfo_32;
-                case 0x04:
+                case PkiFailureInfo.BadDataFormat:
                     return Resources.TsrPkiFailureInfo_4;
-                case 0x200:
+                case PkiFailureInfo.TimeNotAvailable:
                     return Resources.TsrPkiFailureInfo_512;
-                case 0x100:
+                case PkiFailureInfo.UnacceptedPolicy:
                     return Resources.TsrPkiFailureInfo_256;
-                case 0x800000:
+                case PkiFailureInfo.UnacceptedExtension:
                     return Resources.TsrPkiFailureInfo_8388608;
-                case 0x400000:
+                case PkiFailureInfo.AddInfoNotAvailable:
                     return Resources.TsrPkiFailureInfo_4194304;
-                case 0x40000000:
+                case PkiFailureInfo.SystemFailure:
                     return Resources.TsrPkiFailureInfo_1073741824;
                 default:
                     return Resources.TsrPkiFailureInfo_Default;

@@ -237,7 +237,7 @@ namespace QTSAKlient2.ViewModels
 
                     // PKIStatus 0 is granted and 1 is granted with modifications; both carry a
                     // token.
-                    if (tsResp.Status == 0 || tsResp.Status == 1) //QTS or TS; 0=successfully, 1=tsResp isse but with some change (still ok)
+                    if (tsResp.Status == (int)TimeStampResponseStatus.Granted || tsResp.Status == (int)TimeStampResponseStatus.GrantedWithMods) //QTS or TS; 0=successfully, 1=tsResp isse but with some change (still ok)
                     {
                         File.WriteAllBytes(tsRes.SourceFilePath + ".tsr", tsResp.GetEncoded());
                         FileInfo tsrFile = new FileInfo(tsRes.SourceFilePath + ".tsr");
@@ -260,7 +260,7 @@ namespace QTSAKlient2.ViewModels
                     // History is saved to disk straight away so the entry lasts past a crash.
                     Manager.Instance.TimeStampsManager.SerializeTimeStamps();
 
-                    if (!(tsResp.Status == 0 || tsResp.Status == 1))
+                    if (!(tsResp.Status == (int)TimeStampResponseStatus.Granted || tsResp.Status == (int)TimeStampResponseStatus.GrantedWithMods))
                     {
                         Messages.MsgError($"{Resources.CreateTsVM_TsNotIssued_Part1}: {tsResp.Status} - {GetEnumDesrciption.GetTsrStatusString(tsResp.Status)}, {tsResp.GetStatusString()}\n" +
                             Resources.CreateTsVM_TsNotIssued_Part2 + " - " + GetEnumDesrciption.GetTsrPkiFailureInfo(tsResp.GetFailInfo()?.IntValue ?? 0), _mainWinView);

@@ -3,6 +3,7 @@ using Org.BouncyCastle.Cms;
 using Org.BouncyCastle.Tsp;
 using Org.BouncyCastle.X509;
 using Org.BouncyCastle.X509.Store;
+using QTSAKlient2.Enums;
 using QTSAKlient2.Models;
 using QTSAKlient2.Properties;
 using QTSAKlient2.Utils;
@@ -577,7 +578,7 @@ namespace QTSAKlient2.ViewModels
 			StringBuilder sbError = new StringBuilder();
 
 			// verify status
-			if (tsResponse.Status != 0 && tsResponse.Status != 1)
+			if (tsResponse.Status != (int)TimeStampResponseStatus.Granted && tsResponse.Status != (int)TimeStampResponseStatus.GrantedWithMods)
 			{
 				sbError.AppendLine(GetEnumDesrciption.GetTsrPkiFailureInfo(tsResponse.GetFailInfo()?.IntValue ?? 0) ?? "");
 			}
