@@ -121,7 +121,6 @@ namespace QTSAKlient2.Communication
                     }
 
                     TimeStampReqRes timeStampReqRes = new TimeStampReqRes();
-                    tsResponse.GetEncoded();
                     timeStampReqRes.TimeStampRequest = tsr.GetEncoded();
                     timeStampReqRes.TimeStampResponse = tsResponse.GetEncoded();
 
@@ -317,8 +316,6 @@ namespace QTSAKlient2.Communication
                 // proxy server is not in ie settings
                 if (settings.GeneralSettings.ProxyIsChecked)
                 {
-                    new CredentialCache();
-
                     // Prepare credentials for proxy
                     NetworkCredential myNetworkCredential = new NetworkCredential();
                     myNetworkCredential.UserName = settings.GeneralSettings.UserName;
@@ -332,7 +329,7 @@ namespace QTSAKlient2.Communication
                     }
 
                     WebProxy proxy = new WebProxy(proxyData[0], int.Parse(proxyData[1]));
-                    proxy.Credentials = new NetworkCredential(settings.GeneralSettings.UserName, settings.GeneralSettings.Password);
+                    proxy.Credentials = myNetworkCredential;
                     proxy.BypassProxyOnLocal = false;
 
                     // Add proxy

@@ -229,7 +229,7 @@ namespace QTSAKlient2.Models
                     SettingsModel set = new SettingsModel();
 
                     XmlDocument settingsDoc = new XmlDocument();
-                    settingsDoc.Load(SystemUtils.UserLocalAppDirectory + @"\" + @"QTSAKlient2Settings.xml");
+                    settingsDoc.Load(settingsFilePath);
 
 
                     //Mode

@@ -104,15 +104,13 @@ namespace QTSAKlient2.Models
 						if (timeStamp.TimeStampRequest != null)
 						{
 							// Raw bytes cannot be stored as XML text, so they are saved as Base64.
-							string timeStampRequestString = System.Convert.ToBase64String(timeStamp.TimeStampRequest);
-							timeStampRequest.InnerText = timeStampRequestString;
+							timeStampRequest.InnerText = System.Convert.ToBase64String(timeStamp.TimeStampRequest);
 						}
 						timeStampNode.AppendChild(timeStampRequest);
 						XmlNode timeStampResponse = xmlDoc.CreateElement("TimeStampResponse");
 						if (timeStamp.TimeStampResponse != null)
 						{
-							string timeStampResponseString = System.Convert.ToBase64String(timeStamp.TimeStampResponse);
-							timeStampResponse.InnerText = timeStampResponseString;
+							timeStampResponse.InnerText = System.Convert.ToBase64String(timeStamp.TimeStampResponse);
 						}
 						timeStampNode.AppendChild(timeStampResponse);
 						XmlNode timeStampType = xmlDoc.CreateElement("TsType");

@@ -281,7 +281,6 @@ namespace QTSAKlient2.ViewModels
 						if (SelectedTimeStamp.TimeStampFileType == TimeStampReqRes.FileTypeResponse)
 						{
 							TimeStampResponse tsResponse = new TimeStampResponse(SelectedTimeStamp.TimeStampResponse);
-							tsResponse.TimeStampToken.ToCmsSignedData();
 							byte[] tst = tsResponse.TimeStampToken.GetEncoded();
 
 							if (File.Exists(fileToSave.FullName))
@@ -468,7 +467,6 @@ namespace QTSAKlient2.ViewModels
 					// Only the first non-null signer is shown. Its digest and signature OIDs are
 					// turned into readable names through the .NET OID table.
 					var sigInfoStore = response.TimeStampToken.ToCmsSignedData().GetSignerInfos();
-					var signers = sigInfoStore.GetSigners();
 
 					foreach (SignerInformation signer in sigInfoStore.GetSigners())
 					{
@@ -533,7 +531,6 @@ namespace QTSAKlient2.ViewModels
 					}					
 
 					var sigInfoStore = token.ToCmsSignedData().GetSignerInfos();
-					var signers = sigInfoStore.GetSigners();
 
 					foreach (SignerInformation signer in sigInfoStore.GetSigners())
 					{
