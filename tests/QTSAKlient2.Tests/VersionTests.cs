@@ -31,12 +31,12 @@ namespace QTSAKlient2.Tests
         public void LastOpenedVersionIsKeptInTheSettings()
         {
             var manager = Profile.Fresh();
-            Assert.Equal(new AppVersion(), AppVersion.getRegistryVersion());
+            Assert.Equal(new AppVersion(), AppVersion.getLastOpenedVersion());
 
-            AppVersion.setRegistryVersion(new AppVersion("2.1.0.3"));
+            AppVersion.setLastOpenedVersion(new AppVersion("2.1.0.3"));
 
             Assert.Equal("2.1.0.3", manager.SettingsManager.Settings.GeneralSettings.LastOpenedVersion);
-            Assert.Equal(new AppVersion("2.1.0.3"), AppVersion.getRegistryVersion());
+            Assert.Equal(new AppVersion("2.1.0.3"), AppVersion.getLastOpenedVersion());
         }
     }
 }

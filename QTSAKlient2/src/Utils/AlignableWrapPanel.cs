@@ -104,19 +104,19 @@ namespace QTSAKlient2.Utils
 		/// </summary>
 		private void ArrangeLine(double y, Size lineSize, double boundsWidth, int start, int end)
 		{
-			double firstInLine = 0;
+			double x = 0;
 
 			if (HorizontalContentAlignment == HorizontalAlignment.Center)
-				firstInLine = (boundsWidth - lineSize.Width) / 2;
+				x = (boundsWidth - lineSize.Width) / 2;
 			else if (HorizontalContentAlignment == HorizontalAlignment.Right)
-				firstInLine = boundsWidth - lineSize.Width;
+				x = boundsWidth - lineSize.Width;
 
 			UIElementCollection children = InternalChildren;
 			for (int i = start; i < end; i++)
 			{
 				UIElement child = children[i];
-				child.Arrange(new Rect(firstInLine, y, child.DesiredSize.Width, lineSize.Height));
-				firstInLine += child.DesiredSize.Width;
+				child.Arrange(new Rect(x, y, child.DesiredSize.Width, lineSize.Height));
+				x += child.DesiredSize.Width;
 			}
 		}
 	}

@@ -168,17 +168,17 @@ namespace QTSAKlient2.Utils
             }
         }
 
-        public static void setRegistryVersion(AppVersion version)
+        public static void setLastOpenedVersion(AppVersion version)
         {
             // Stored in ToString's dotted form, which the string constructor reads back.
             SystemUtils.LastOpenVersion = version.ToString();
         }
 
-        public static AppVersion getRegistryVersion()
+        public static AppVersion getLastOpenedVersion()
         {
             try
             {
-                // Reads from the settings manager, not the registry. An empty or malformed value
+                // Reads from the settings manager. An empty or malformed value
                 // throws and becomes 0.0.0.0.
                 return new AppVersion(QTSAKlient2.Models.Manager.Instance.SettingsManager.Settings.GeneralSettings.LastOpenedVersion);
             }

@@ -122,7 +122,7 @@ namespace QTSAKlient2.Utils
             var dataContext = Application.Current.MainWindow.DataContext;
 
             AppVersion currentVersion = AppVersion.getCurrentVersion();
-            AppVersion openedVersion = AppVersion.getRegistryVersion();
+            AppVersion openedVersion = AppVersion.getLastOpenedVersion();
             Log.Info(string.Format("Current version of file is {0}, last open version is {1}", currentVersion, openedVersion));
             try
             {                
@@ -168,7 +168,7 @@ namespace QTSAKlient2.Utils
                 // Runs when the file is missing or nothing matched, so each range is shown once.
                 // After an exception this line is skipped and the same notes come up on the next
                 // start.
-                AppVersion.setRegistryVersion(currentVersion);
+                AppVersion.setLastOpenedVersion(currentVersion);
             }
             catch (Exception ex)
             {

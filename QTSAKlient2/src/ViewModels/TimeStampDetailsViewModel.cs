@@ -473,8 +473,8 @@ namespace QTSAKlient2.ViewModels
 						if (signer != null)
 						{
 							var digestOid = new System.Security.Cryptography.Oid(signer.DigestAlgOid);
-							var digAlg = new System.Security.Cryptography.Oid(signer.EncryptionAlgOid);
-							TimeStampDetails.Add(new Tuple<string, string>("Algoritmus podpisu", digestOid.FriendlyName + ", " + digAlg.FriendlyName));
+							var encryptionOid = new System.Security.Cryptography.Oid(signer.EncryptionAlgOid);
+							TimeStampDetails.Add(new Tuple<string, string>("Algoritmus podpisu", digestOid.FriendlyName + ", " + encryptionOid.FriendlyName));
 							break;
 						}
 					}
@@ -537,8 +537,8 @@ namespace QTSAKlient2.ViewModels
 						if (signer != null)
 						{
 							var digestOid = new System.Security.Cryptography.Oid(signer.DigestAlgOid);
-							var digAlg = new System.Security.Cryptography.Oid(signer.EncryptionAlgOid);
-							TimeStampDetails.Add(new Tuple<string, string>("Algoritmus podpisu", digestOid.FriendlyName + ", " + digAlg.FriendlyName));
+							var encryptionOid = new System.Security.Cryptography.Oid(signer.EncryptionAlgOid);
+							TimeStampDetails.Add(new Tuple<string, string>("Algoritmus podpisu", digestOid.FriendlyName + ", " + encryptionOid.FriendlyName));
 							break;
 						}
 					}
@@ -600,7 +600,7 @@ namespace QTSAKlient2.ViewModels
 			StringBuilder sbError = new StringBuilder();
 			
 			// verify message imprint value
-			string messageImprint = tsToken.TimeStampInfo.MessageImprintAlgOid;
+			string messageImprintAlgOid = tsToken.TimeStampInfo.MessageImprintAlgOid;
 			// get hash algorithm
 			HashAlgorithm hash = null;
 
@@ -610,7 +610,7 @@ namespace QTSAKlient2.ViewModels
 			// The imprint algorithm OID picks the hash applied to the source file: these three
 			// OIDs are SHA-1, SHA-256 and SHA-512. Any other OID adds an error line and leaves
 			// hash null, so both imprint checks below are skipped.
-			switch (messageImprint)
+			switch (messageImprintAlgOid)
 			{
 				case "1.3.14.3.2.26":
 					hash = SHA1.Create();
