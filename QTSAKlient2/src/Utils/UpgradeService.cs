@@ -262,7 +262,7 @@ namespace QTSAKlient2.Utils
                             "\n\trelaxNGPath = " + config.relaxNGPath +
                             "\n\tlang = " + config.lang.ToString() +
                             "\n\tlogFilename = " + config.logFilename +
-                    "\n\tlogFilename = " + config.executeFilename +
+                    "\n\texecuteFilename = " + config.executeFilename +
                     "\n\tversion = " + Fvi.FileVersion + 
                     "\n\tlogLevel = " + level.ToString()                    
                     );
